@@ -36,9 +36,10 @@ public class TruckSlowHealTests
         var playerHealth = player.AddComponent<PlayerHealth>();
         Health(playerHealth) = health;
         AccessTools.FieldRefAccess<PlayerHealth, int>("maxHealth")(playerHealth) = maxHealth;
-        InTruck(player.AddComponent<RoomVolumeCheck>()) = inTruck;
+        var room = player.AddComponent<RoomVolumeCheck>();
+        InTruck(room) = inTruck;
         SemiFunc.LocalPlayer = player;
-        return (playerHealth, player.GetComponent<RoomVolumeCheck>());
+        return (playerHealth, room);
     }
 
     private static int Count(string log, string line) => log.Split(line).Length - 1;
@@ -54,13 +55,10 @@ public class TruckSlowHealTests
     public void HealsFivePercentOfMaxHealthASecondInTheTruck()
     {
         // A fraction built up in an earlier test may add one point.
-        var (playerHealth, _) = Spawn(40, 100, true);
-        Frames(60);
-        Assert.InRange(Health(playerHealth), 44, 46);
-
-        (playerHealth, _) = Spawn(10, 30, true);
-        Frames(120);
-        Assert.InRange(Health(playerHealth), 12, 14);
+        // 1.5 a second for 4 s heals 6; a rate not tied to max health, or rounded, misses.
+        var (playerHealth, _) = Spawn(10, 30, true);
+        Frames(240);
+        Assert.InRange(Health(playerHealth), 16, 17);
     }
 
     [Fact]
